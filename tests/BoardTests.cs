@@ -23,7 +23,7 @@ namespace SuDoKu
 		public void Dispose() {
 			if (f.IsDisposed)
 				return;
-			GC.SuppressFinalize(f.m_settings);	// only the restart test writes the recent list
+			GC.SuppressFinalize(f.m_settings);	// no test writes the recent list at close
 			f.Close();
 		}
 
