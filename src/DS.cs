@@ -358,6 +358,11 @@ namespace SuDoKu
 				upos = ((DS)o).upos;
 				CanUndo();
 				CanRedo();
+			} else {		// another machine's or user's game: the open game's undo list doesn't fit it
+				UndoList.Clear();
+				upos = 0;
+				CanUndo();
+				CanRedo();
 			}
 			PoppulateGrid();	// copy m_ds to grid
 		}

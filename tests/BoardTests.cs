@@ -176,6 +176,15 @@ namespace SuDoKu
 			Assert.True(f.m_ds.Dsb[1, 1] && !f.m_ds.Dsb[0, 0]);
 			f.miUndo.PerformClick();
 			Assert.Equal("7", Cell(0, 0) + Cell(1, 1));
+			DS other = new DS(null);	// a game saved on another machine comes without its undo list
+			typeof(DS).GetField("_comp", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(other, "another");
+			other.SetXYN(1, 1, 4);
+			f.m_settings.LastFile = Path.GetTempFileName();
+			using (FileStream fs = File.Create(f.m_settings.LastFile))
+				other.Serialize(fs);
+			f.OpenFile(f.m_settings.LastFile);
+			Assert.False(f.miUndo.Enabled || f.m_ds.Undo());
+			Assert.Equal("4", Cell(1, 1));
 		}
 
 		[Fact]
