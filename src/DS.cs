@@ -44,7 +44,7 @@ namespace SuDoKu
 				CanUndo();
 				m_ds = (int[,])value.Clone();
 				InitDSA();
-				PoppulateGrid();
+				PopulateGrid();
 			}
 			get {
 				return (int[,])m_ds.Clone();
@@ -364,7 +364,7 @@ namespace SuDoKu
 				CanUndo();
 				CanRedo();
 			}
-			PoppulateGrid();	// copy m_ds to grid
+			PopulateGrid();	// copy m_ds to grid
 		}
 
 		public bool canPaste() {
@@ -463,7 +463,7 @@ namespace SuDoKu
 			return x + grid.Rows[0].Cells[y].Size.Width / 2;
 		}
 
-		void PoppulateGrid() {
+		void PopulateGrid() {
 			if (grid == null)
 				return;
 
