@@ -18,7 +18,7 @@ namespace SuDoKu
 		ArrayList UndoList = new ArrayList();
 		int[,] m_ds = new int[sz,sz];		// values
 		[NonSerialized]
-		DsTransaction ds = new DsTransaction(UNDO_TRANS_TYPE.SINGLE, "Set");
+		DsTransaction m_transaction = new DsTransaction(UNDO_TRANS_TYPE.SINGLE, "Set");
 		string _comp = "";
 		string _usr = "";
 		bool[,] m_dsb = new bool[sz,sz];	// is legal
@@ -104,21 +104,21 @@ namespace SuDoKu
 		}
 
 		public void EnterUndoTransaction(UNDO_TRANS_TYPE t, string s) {		// ADD UNDO TRANSACTION
-			ds = new DsTransaction(t, s);
+			m_transaction = new DsTransaction(t, s);
 		}
 
 		void LeaveUndoTransaction() {
-			ds = null;
+			m_transaction = null;
 		}
 
 		void AddUndo(int x, int y, int n, int nnew, bool bn, bool bnnew) {
-			if (ds != null) {
+			if (m_transaction != null) {
 				if (upos > 0)
 					((DsTransaction)UndoList[upos-1]).ClearRedo();
 				UndoList.RemoveRange(upos, UndoList.Count-upos);
 				upos++;
-				UndoList.Add(ds);
-				ds = null;
+				UndoList.Add(m_transaction);
+				m_transaction = null;
 			}
 
 			((DsTransaction)UndoList[upos-1]).AddUndo(x, y, n, nnew, bn, bnnew);
