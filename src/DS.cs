@@ -133,11 +133,11 @@ namespace SuDoKu
 				int i = upos;
 				while (i > 0) {
 					i--;
-					DsTransaction dstour;
-					dstour = (DsTransaction)UndoList[i];
-					b = dstour.CanUndo();
+					DsTransaction trans;
+					trans = (DsTransaction)UndoList[i];
+					b = trans.CanUndo();
 					if (b) {
-						undescr = dstour.descr;
+						undescr = trans.descr;
 						break;
 					}
 				}
@@ -152,11 +152,11 @@ namespace SuDoKu
 			bool b = false;
 			if (upos > 0) {
 				for (int i = upos-1; i < UndoList.Count; i++) {
-					DsTransaction dstour;
-					dstour = (DsTransaction)UndoList[i];
-					b = dstour.CanRedo();
+					DsTransaction trans;
+					trans = (DsTransaction)UndoList[i];
+					b = trans.CanRedo();
 					if (b) {
-						redescr = dstour.descr;
+						redescr = trans.descr;
 						break;
 					}
 				}
@@ -174,13 +174,13 @@ namespace SuDoKu
 			int x, y, n;
 			bool  bn;
 			while (upos > 0) {
-				DsTransaction dstour = (DsTransaction) UndoList[upos-1];
+				DsTransaction trans = (DsTransaction) UndoList[upos-1];
 				do {
-					b = dstour.Undo(out x, out y, out n, out bn);
+					b = trans.Undo(out x, out y, out n, out bn);
 					if (b) {
 						ret = true;
 						SetXYN(x, y, n, bn, true);
-						if (dstour.t == UNDO_TRANS_TYPE.SINGLE) {
+						if (trans.t == UNDO_TRANS_TYPE.SINGLE) {
 							CanRedo();
 							CanUndo();
 							return ret;
@@ -211,13 +211,13 @@ namespace SuDoKu
 			int x, y, n;
 			bool  bn;
 			while (upos <= UndoList.Count) {
-				DsTransaction dstour = (DsTransaction) UndoList[upos-1];
+				DsTransaction trans = (DsTransaction) UndoList[upos-1];
 				do {
-					b = dstour.Redo(out x, out y, out n, out bn);
+					b = trans.Redo(out x, out y, out n, out bn);
 					if (b) {
 						ret = true;
 						SetXYN(x, y, n, bn, true);
-						if (dstour.t == UNDO_TRANS_TYPE.SINGLE) {
+						if (trans.t == UNDO_TRANS_TYPE.SINGLE) {
 							CanRedo();
 							CanUndo();
 							return ret;
