@@ -422,7 +422,7 @@ namespace SuDoKu
 			int x = 1;	// 1 pixel to cover line on left as start, width
 			int y = 1;	// 1 pixel to cover line on left as start, height
 			grid.Columns.Clear();
-			for (int i = 0; i < 9; i++) {
+			for (int i = 0; i < sz; i++) {
 				grid.Columns.Add("", "");
 				grid.Columns[i].Width = grid.RowTemplate.Height;
 				if (((i%3) == 2) && (i != 8))
@@ -430,7 +430,7 @@ namespace SuDoKu
 				x += grid.Columns[i].Width + grid.Columns[i].DividerWidth;
 			}
 			grid.Rows.Clear();
-			for (int j = 0; j < 9; j++) {
+			for (int j = 0; j < sz; j++) {
 				grid.Rows.Add(1);
 				if (((j%3) == 2) && (j != 8))
 					grid.Rows[j].DividerHeight += 1;
