@@ -356,14 +356,12 @@ namespace SuDoKu
 			if ((upos >= 0) && (((DS)o)._comp == _comp) && (((DS)o)._usr == _usr)) {
 				UndoList = ((DS)o).UndoList;
 				upos = ((DS)o).upos;
-				CanUndo();
-				CanRedo();
 			} else {		// another machine's or user's game: the open game's undo list doesn't fit it
 				UndoList.Clear();
 				upos = 0;
-				CanUndo();
-				CanRedo();
 			}
+			CanUndo();
+			CanRedo();
 			PopulateGrid();	// copy m_ds to grid
 		}
 
